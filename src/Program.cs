@@ -41,9 +41,10 @@ namespace audVisemeBuilder
 
             StringBuilder tempStringBuilder = new StringBuilder(300);
 
-            // A return of 0 means failure, and the long path is kept. A short path longer than 300
-            // characters returns a nonzero size without filling the buffer.
-            if (GetShortPathName(this.tempFolder, tempStringBuilder, 300) != 0)
+            // A return of 0 means failure, and the long path is kept. So does a short path too long
+            // for the buffer: the return is then the size it needs, and the buffer is left empty.
+            int shortPathLength = GetShortPathName(this.tempFolder, tempStringBuilder, 300);
+            if (shortPathLength != 0 && shortPathLength < 300)
             {
                 this.tempFolder = tempStringBuilder.ToString();
             }

@@ -67,6 +67,18 @@ namespace audVisemeBuilder.Tests
             Assert.Contains("VisemeBuilder: -platform PC -output OUT  - System.ArgumentException: Missing option -wave", entry);
         }
 
+        [Fact]
+        public void UnresolvedOutputPathKeepsTheLongPath()
+        {
+            this.Write("line1.ycd", "anim");
+            string longFolder = "OUT/" + new string('a', 150) + "/" + new string('b', 150) + "/";
+            Directory.CreateDirectory(Path.Combine(this.root, longFolder));
+
+            Assert.Equal(0, this.Run("-platform PC -output " + longFolder + " -wave AUDIO/WAVES/vo/line1.wav", out string output, out _));
+            Assert.Contains("ERROR: couldn't resolve output path " + longFolder, output);
+            Assert.True(File.Exists(Path.Combine(this.root, longFolder, "line1.lipsync64")));
+        }
+
         private string Anim(string name) => Path.Combine(this.root, "AUDIO/LIPSYNCANIMS/vo", name);
 
         private string Out(string name) => Path.Combine(this.root, "OUT", name);
