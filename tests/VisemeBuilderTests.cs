@@ -98,8 +98,9 @@ namespace audVisemeBuilder.Tests
             start.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(this.root, "events");
             using (Process process = Process.Start(start))
             {
-                error = process.StandardError.ReadToEndAsync().Result;
+                System.Threading.Tasks.Task<string> errorText = process.StandardError.ReadToEndAsync();
                 output = process.StandardOutput.ReadToEnd();
+                error = errorText.Result;
                 process.WaitForExit();
                 return process.ExitCode;
             }
