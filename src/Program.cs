@@ -85,13 +85,13 @@ namespace audVisemeBuilder
 
         public override void Run()
         {
-            string srcMeshFileName = Path.GetFileNameWithoutExtension(this.srcAssetPath);
+            string srcAssetFileName = Path.GetFileNameWithoutExtension(this.srcAssetPath);
 
             // tempFolder is joined with no separator, so this relies on OutputDirectory ending in
             // a slash. If GetShortPathName failed, the unshortened OutputDirectory is used here.
-            string srcMesh64 = this.tempFolder + srcMeshFileName + ".lipsync64";
+            string lipsync64Dst = this.tempFolder + srcAssetFileName + ".lipsync64";
             string customLipsync = this.assetVisemePathNoExt + ".CUSTOM_LIPSYNC";
-            string customLipsyncDst = this.tempFolder + srcMeshFileName + ".CUSTOM_LIPSYNC";
+            string customLipsyncDst = this.tempFolder + srcAssetFileName + ".CUSTOM_LIPSYNC";
 
             bool isPC = string.Compare(this.Platform, "PC", StringComparison.OrdinalIgnoreCase) == 0;
             bool isPs4 = string.Compare(this.Platform, "PS4", StringComparison.OrdinalIgnoreCase) == 0;
@@ -107,19 +107,19 @@ namespace audVisemeBuilder
 
                 if (File.Exists(this.dicName))
                 {
-                    FileInfo targetsInfo = new FileInfo(this.dicName);
+                    FileInfo animFileInfo = new FileInfo(this.dicName);
                     // An empty animation file ends the run before the custom lipsync copy, so no
                     // override is copied for this wave.
-                    if (targetsInfo.Length == 0)
+                    if (animFileInfo.Length == 0)
                     {
                         return;
                     }
-                    Console.WriteLine("Copying file " + this.dicName + " to " + srcMesh64);
+                    Console.WriteLine("Copying file " + this.dicName + " to " + lipsync64Dst);
 
-                    File.Copy(this.dicName, srcMesh64, true);
+                    File.Copy(this.dicName, lipsync64Dst, true);
                     // The copy can keep a read-only attribute from the source, and that would
                     // block later overwrites of the output.
-                    File.SetAttributes(srcMesh64, FileAttributes.Normal);
+                    File.SetAttributes(lipsync64Dst, FileAttributes.Normal);
                 }
                 else
                 {
