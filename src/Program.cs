@@ -61,7 +61,7 @@ namespace audVisemeBuilder
             // replaced, in any case.
             this.assetVisemePathNoExt = Regex.Replace(this.assetVisemePathNoExt, "/WAVES/", "/LIPSYNCANIMS/", RegexOptions.IgnoreCase);
 
-            bool isPS3 = string.Compare(this.Platform, "Playstation 3", StringComparison.OrdinalIgnoreCase) == 0 || string .Compare(this.Platform, "PS3", StringComparison.OrdinalIgnoreCase) == 0;
+            bool isPS3 = string.Compare(this.Platform, "Playstation 3", StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(this.Platform, "PS3", StringComparison.OrdinalIgnoreCase) == 0;
             bool isPC = string.Compare(this.Platform, "PC", StringComparison.OrdinalIgnoreCase) == 0;
             bool isPs4 = string.Compare(this.Platform, "PS4", StringComparison.OrdinalIgnoreCase) == 0;
             bool isXboxOne = string.Compare(this.Platform, "XBOXONE", StringComparison.OrdinalIgnoreCase) == 0;
@@ -96,7 +96,7 @@ namespace audVisemeBuilder
             bool isPC = string.Compare(this.Platform, "PC", StringComparison.OrdinalIgnoreCase) == 0;
             bool isPs4 = string.Compare(this.Platform, "PS4", StringComparison.OrdinalIgnoreCase) == 0;
             bool isXboxOne = string.Compare(this.Platform, "XBOXONE", StringComparison.OrdinalIgnoreCase) == 0;
-             bool isPs5 = string.Compare(this.Platform, "PS5", StringComparison.OrdinalIgnoreCase) == 0;
+            bool isPs5 = string.Compare(this.Platform, "PS5", StringComparison.OrdinalIgnoreCase) == 0;
             bool isXboxSeries = string.Compare(this.Platform, "XBOXSERIES", StringComparison.OrdinalIgnoreCase) == 0;
 
             if (isPC || isPs4 || isXboxOne || isPs5 || isXboxSeries)
